@@ -38,11 +38,13 @@ internal partial class Module1
     [FixedAddressValueType]
     internal static uint __exit_list_size_app_domain;
 
+    // The exit lists hold encoded function pointers as void*: Mono's JIT stops on a pointer to a
+    // function pointer type.
     [FixedAddressValueType]
-    internal static unsafe delegate*<void>* __onexitbegin_app_domain;
+    internal static unsafe void** __onexitbegin_app_domain;
 
     [FixedAddressValueType]
-    internal static unsafe delegate*<void>* __onexitend_app_domain;
+    internal static unsafe void** __onexitend_app_domain;
 
     [FixedAddressValueType]
     internal static unsafe void* bm;
@@ -581,7 +583,7 @@ internal partial class Module1
             // 128 bytes holds the 32 entries recorded below at 4 bytes each (32 × 4 = 128); begin
             // and end both start at the encoded start.
             IntPtr unmanagedPointer = System.Runtime.InteropServices.Marshal.AllocHGlobal(128);
-            bk = (delegate*<void>*)EncodePointer(unmanagedPointer.ToPointer());
+            bk = (void**)EncodePointer(unmanagedPointer.ToPointer());
             bl = bk;
             bj = 32u;
             result = 1;
@@ -598,7 +600,7 @@ internal partial class Module1
         if (ds() == isCurrentApp)
         {
             IntPtr unmanagedPointer = System.Runtime.InteropServices.Marshal.AllocHGlobal(128);
-            __onexitbegin_app_domain = (delegate*<void>*)EncodePointer(unmanagedPointer.ToPointer());
+            __onexitbegin_app_domain = (void**)EncodePointer(unmanagedPointer.ToPointer());
             __onexitend_app_domain = __onexitbegin_app_domain;
             __exit_list_size_app_domain = 32u;
             result = 1;

@@ -26,7 +26,7 @@ namespace Mery.DotNetDll
 
             // Only a zero-width block selection is handled; any other selection returns false so
             // the editor types normally.
-            if (editor.GetSelType() == Editor.SEL_TYPE.SEL_BLOCK && selStart.x == selEnd.x)
+            if (editor.GetSelType() == Editor.SEL_TYPE.BOX && selStart.x == selEnd.x)
             {
                 // 矩形選択
                 System.Text.StringBuilder sb = new System.Text.StringBuilder();
@@ -47,7 +47,7 @@ namespace Mery.DotNetDll
                 editor.SetCaretPos(new Editor.Point(selStart.x, Math.Min(selStart.y, selEnd.y)), true);
 
                 // 貼り付けて
-                editor.ExecCommand(Editor.COMMAND_ID.EID_PASTE_SELECTION);
+                editor.ExecCommand(Editor.COMMAND_ID.MEID_EDIT_PASTE);
 
                 // 矩形選択の範囲を前回の位置からずらして設定する
                 selStart.x += text.Length;
@@ -95,7 +95,7 @@ namespace Mery.DotNetDll
             {
                 // Alt を押しながらマウスで左クリックしたら強制的にブロック選択に切り替える
                 Editor editor = new Editor(hWnd);
-                if (editor.GetSelType() != Editor.SEL_TYPE.SEL_BLOCK)
+                if (editor.GetSelType() != Editor.SEL_TYPE.BOX)
                 {
                     editor.Select(editor.GetSelStart(true), editor.GetSelEnd(true), true, true);
                 }
