@@ -39,6 +39,11 @@ public unsafe class Bridge
     {
         this.editor = editor;
         Assembly assembly = Assembly.LoadFrom(path);
+        // Mono gives every copy of one assembly the first copy's statics, so one bridge a process.
+        if (assembly.Location != Path.GetFullPath(path))
+        {
+            throw new NotSupportedException(path + ": skipped, a copy of " + assembly.Location + " is loaded already");
+        }
         module = assembly.GetType("Module1", true);
         Plugin = new Plugin { Instance = Marshal.GetHINSTANCE(assembly.ManifestModule) };
         Plugin.AdvancedMessageProcess = (msg, w, l) => ((delegate*<IntPtr, uint, uint, int, void>)Export("AdvancedMessageProcess"))(editor.Handle, msg, w, l);
@@ -97,10 +102,10 @@ public unsafe class Bridge
     }
 }
 
-public static class Host
+static class Host
 {
-    public static EditorWindow editor;
-    public static readonly List<Bridge> bridges = new List<Bridge>();
+    static EditorWindow editor;
+    static readonly List<Bridge> bridges = new List<Bridge>();
 
     [STAThread]
     static void Main(string[] args)
@@ -111,13 +116,20 @@ public static class Host
         Array.Sort(files, StringComparer.Ordinal);
         foreach (string file in files)
         {
-            Load(file);
+            try
+            {
+                Load(file);
+            }
+            catch (NotSupportedException e)
+            {
+                Console.WriteLine(e.Message);
+            }
         }
         editor.Shown += (sender, e) => new Thread(ReadCommands) { IsBackground = true }.Start();
         Application.Run(editor);
     }
 
-    public static Bridge Load(string file)
+    static void Load(string file)
     {
         Bridge bridge = new Bridge(editor, file);
         bridges.Add(bridge);
@@ -125,7 +137,6 @@ public static class Host
         Console.WriteLine("plug-in {0}: {1} {2} (menu text {3}, status message {4}, icon {5})", bridges.Count - 1,
             Path.GetFileNameWithoutExtension(file), bridge.Plugin.Name + " " + bridge.Text(Bridge.MP_GET_VERSION),
             bridge.Id("GetMenuTextID"), bridge.Id("GetStatusMessageID"), bridge.Id("GetIconID"));
-        return bridge;
     }
 
     static void ReadCommands()
@@ -142,7 +153,7 @@ public static class Host
         editor.Invoke((Action)editor.Close);
     }
 
-    public static void Run(string line)
+    static void Run(string line)
     {
         string[] words = line.Split(new[] { ' ' }, 2);
         string rest = words.Length > 1 ? words[1] : "";
@@ -208,7 +219,7 @@ public static class Host
     }
 
     // The left button is pressed on this window through X, as a user would.
-    public static void Mouse(string action, MouseButtons wanted)
+    static void Mouse(string action, MouseButtons wanted)
     {
         Process.Start("xdotool", "mousemove --window " + editor.Handle + " 10 10 " + action + " 1").WaitForExit();
         for (int i = 0; i < 100 && Control.MouseButtons != wanted; i++)

@@ -110,9 +110,25 @@ namespace StandIn
             Modified = true;
         }
 
+        // Over a box, the box's columns go from each of its lines and the text goes in at its top left.
         public void Insert(string text)
         {
-            Edit(Serial(SelStart), Serial(SelEnd), text);
+            if (!Box)
+            {
+                Edit(Serial(SelStart), Serial(SelEnd), text);
+                return;
+            }
+            var before = Tuple.Create(Text, Caret);
+            int left = Math.Min(Anchor.X, Caret.X), right = Math.Max(Anchor.X, Caret.X);
+            for (int y = SelStart.Y; y <= SelEnd.Y; y++)
+            {
+                int start = Math.Min(left, Lines[y].Length);
+                Lines[y] = Lines[y].Remove(start, Math.Min(right, Lines[y].Length) - start);
+            }
+            int at = Serial(new Point(left, SelStart.Y));
+            Edit(at, at, text);
+            Undo.Pop();
+            Undo.Push(before);
         }
 
         // Line k of the text goes in at the caret's column on line caret + k.

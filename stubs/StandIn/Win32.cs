@@ -37,7 +37,8 @@ namespace StandIn
         public string ImeResult = "";
         public readonly HashSet<int> KeysDown = new HashSet<int>();
         public IntPtr ActiveWindow;
-        readonly Dictionary<IntPtr, uint> styles = new Dictionary<IntPtr, uint>();
+        // Kept by control: Mono gives a form a new handle when it is docked.
+        readonly Dictionary<object, uint> styles = new Dictionary<object, uint>();
 
         // The native stand-in has one callback: the window made last answers.
         void Register()
@@ -89,7 +90,7 @@ namespace StandIn
                         return IntPtr.Zero;
                     }
                     uint old = Style(a);
-                    styles[a] = (uint)(long)c;
+                    styles[(object)Control.FromHandle(a) ?? a] = (uint)(long)c;
                     return (IntPtr)(int)old;
                 case Win32.SendInput:
                     for (int i = 0; i < (int)a; i++)
@@ -146,7 +147,7 @@ namespace StandIn
         uint Style(IntPtr window)
         {
             uint style;
-            if (styles.TryGetValue(window, out style))
+            if (styles.TryGetValue((object)Control.FromHandle(window) ?? window, out style))
             {
                 return style;
             }
