@@ -150,7 +150,7 @@ namespace Tests
             Assert.Equal(window.Font.Name, editor.GetFontName());
             Assert.Equal(window.Font.GdiCharSet.ToString(), editor.GetCharset());
             Assert.Equal(10, editor.GetFontSize());
-            Assert.Equal(EditorWindow.Margin, editor.GetMargin());
+            Assert.Equal(EditorWindow.LineMargin, editor.GetMargin());
             Assert.Equal(EditorWindow.Version, editor.GetVersion());
             Assert.Equal(1, editor.IsCharHalfOrFull('a'));
             Assert.Equal(2, editor.IsCharHalfOrFull('あ'));

@@ -47,6 +47,7 @@ namespace Tests
             Assert.Equal(1507, editor.GetLength(true));
             Assert.Equal(1504, editor.GetLength(false));
             Assert.Equal("ab\n\n" + longLine + "\ncd", editor.GetText());
+            Assert.Equal(editor.GetText(), editor.GetTextFast());
         }
 
         [Fact]

@@ -31,7 +31,7 @@ namespace StandIn
 
     public partial class EditorWindow : Form
     {
-        public const int CellWidth = 8, CellHeight = 16, Margin = 2;
+        public const int CellWidth = 8, CellHeight = 16, LineMargin = 2;
         public const uint Version = 0x02060000;
         const uint AdvancedMessage = 49151, AdvancedMagicNumber = 3237998080;
         const int PaneClick = 5, PaneContextMenu = 6, MaxPath = 260, POS_DEVELOP = 2;
@@ -128,7 +128,7 @@ namespace StandIn
                     return (IntPtr)(index < 0 ? 0 : (int)Editor.COMMAND_ID.MEID_MY_PLUGINS + index);
                 case "ME_QUERY_STATUS":
                     Marshal.WriteInt32(l, 0);
-                    return Bool(Enabled((int)w));
+                    return Bool(CommandEnabled((int)w));
                 case "ME_GET_SEL_TEXT":
                     return (IntPtr)Copy(Doc.SelText, l, (int)w);
                 case "ME_GET_LINES":
@@ -152,7 +152,7 @@ namespace StandIn
                 case "ME_LINE_INDEX":
                     return (IntPtr)Doc.Serial(new Point(0, (int)l));
                 case "ME_LOAD_FILE":
-                    return Bool(Load(Marshal.PtrToStringUni(l), w != IntPtr.Zero));
+                    return Bool(LoadFile(Marshal.PtrToStringUni(l), w != IntPtr.Zero));
                 case "ME_LOGICAL_TO_SERIAL":
                     return (IntPtr)Doc.Serial(ReadPoint(l));
                 case "ME_LOGICAL_TO_VIEW":
@@ -215,7 +215,7 @@ namespace StandIn
                 case "ME_CONVERT":
                     return Bool(Convert((int)w));
                 case "ME_GET_MARGIN":
-                    return (IntPtr)Margin;
+                    return (IntPtr)LineMargin;
                 case "ME_GET_VERSION":
                     return (IntPtr)Version;
                 case "ME_REDRAW":
@@ -328,7 +328,7 @@ namespace StandIn
             Marshal.WriteInt32(p, 4, point.Y);
         }
 
-        bool Enabled(int command)
+        bool CommandEnabled(int command)
         {
             if (command == (int)Editor.COMMAND_ID.MEID_EDIT_PASTE)
             {
@@ -361,7 +361,7 @@ namespace StandIn
             return true;
         }
 
-        bool Load(string path, bool allowNewWindow)
+        bool LoadFile(string path, bool allowNewWindow)
         {
             if (!File.Exists(path))
             {
