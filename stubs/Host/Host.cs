@@ -222,7 +222,7 @@ static class Host
     static void Mouse(string action, MouseButtons wanted)
     {
         Process.Start("xdotool", "mousemove --window " + editor.Handle + " 10 10 " + action + " 1").WaitForExit();
-        for (int i = 0; i < 100 && Control.MouseButtons != wanted; i++)
+        for (int i = 0; i < 300 && Control.MouseButtons != wanted; i++)
         {
             Thread.Sleep(10);
             Application.DoEvents();
