@@ -23,7 +23,7 @@ namespace StandIn
 
     public class Pane
     {
-        public int Id, Width;
+        public int Id;
         public IntPtr Callback;
         public Plugin Owner;
         public ToolStripStatusLabel Label;
@@ -558,8 +558,8 @@ namespace StandIn
                 case 1:
                     return (IntPtr)1;
                 case 2:
-                    pane = new Pane { Id = ++lastId, Callback = w, Width = (int)l, Owner = CurrentPlugin };
-                    pane.Label = new ToolStripStatusLabel { AutoSize = false, Width = pane.Width, BorderSides = ToolStripStatusLabelBorderSides.Left };
+                    pane = new Pane { Id = ++lastId, Callback = w, Owner = CurrentPlugin };
+                    pane.Label = new ToolStripStatusLabel { AutoSize = false, Width = (int)l, BorderSides = ToolStripStatusLabelBorderSides.Left };
                     statusBar.Items.Add(pane.Label);
                     Panes[pane.Id] = pane;
                     return (IntPtr)pane.Id;
