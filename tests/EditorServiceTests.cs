@@ -86,6 +86,7 @@ namespace Tests
             Assert.False(editor.MatchRegex("abc", @"\d", "x", 0).hasMatch);
             string longText = new string('a', 1500) + "1";
             Assert.Equal(new string('a', 1500) + "2", editor.MatchRegex(longText, @"\d", "2", 0).result);
+            Assert.Equal(new string('b', 5000), editor.MatchRegex("1", @"\d", new string('b', 5000), 0).result);
 
             Editor.FindRegexResult found = editor.FindRegex("12cd34", 2, @"\d+", 0);
             Assert.True(found.hasHit);

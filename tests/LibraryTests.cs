@@ -61,6 +61,9 @@ namespace Tests
             Assert.Equal("1,5", editor.GetSelStart(true).ToString());
             Assert.Equal("2,9", editor.GetSelEnd(true).ToString());
             Assert.Equal("0,3", editor.GetScrollPos().ToString());
+            editor.SetCaretPos(3, 4, true);
+            Assert.Equal(text, editor.GetTextFast());
+            Assert.Equal("3,4", editor.GetCaretPos(true).ToString());
         }
 
         [Fact]

@@ -72,8 +72,9 @@ namespace Mery.DotNetLib
 		public String GetDefaultSaveFilePath(String extension)
 		{
 			// The data folder may be created or not; this only builds the path, e.g.
-			// folder\Name.xml.
-			return Path.ChangeExtension(Path.Combine(GetDefaultDataFolderPath(), DllName), extension);
+			// folder\Name.xml. The trailing dot keeps a dot inside the name from being taken as
+			// an extension.
+			return Path.Combine(GetDefaultDataFolderPath(), Path.ChangeExtension(DllName + ".", extension));
 		}
 	}
 }

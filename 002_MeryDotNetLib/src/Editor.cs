@@ -686,9 +686,9 @@ namespace Mery.DotNetLib
         {
             if (selectType == SEL_TYPE.NONE)
             {
-                // NONE clears the selection by setting a zero-length selection at the caret. The
+                // NONE clears the selection by putting the caret at the begin position; the end
                 // coordinates are ignored.
-                SetSelLength(0);
+                SetCaretPos(beginX, beginY, logical);
                 return;
             }
             // Any type other than NONE and BOX is treated as a normal character selection.
@@ -1087,10 +1087,10 @@ namespace Mery.DotNetLib
             while (true)
             {
                 hasMatch = SendMessage(hwnd, (uint)MESSEAGE_CODE.ME_MATCH_REGEX, IntPtr.Zero, ref info) != IntPtr.Zero;
-                // The loop ends when there is no match, or when the output area is longer than the
-                // input text by more than one character. Otherwise the area is doubled and the
-                // match is run again.
-                if (!hasMatch || info.text.Length < info.cchResult - 1)
+                // The loop ends when there is no match, or when the result is shorter than the
+                // output area less its terminating null, so nothing was cut off. Otherwise the area
+                // is doubled and the match is run again.
+                if (!hasMatch || info.result.Length < info.cchResult - 1)
                 {
                     break;
                 }
