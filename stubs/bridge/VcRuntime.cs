@@ -1,6 +1,6 @@
 // Stand-in for the Visual C++ runtime parts a mixed C++/CLI module links in, written from the
-// callers in Module1.3.cs: the module start-up state, exit lists and unload registration.
-// Compiled into the bridge (001_part).
+// callers in Module1.ExportsAndStartup.cs: the module start-up state, exit lists and unload
+// registration. Compiled into the bridge (MeryDotNet).
 using System;
 using System.Runtime.InteropServices;
 

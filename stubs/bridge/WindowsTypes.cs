@@ -1,5 +1,5 @@
 // Stand-in for the Windows SDK and C++ library types the decompiled bridge names; only the
-// members its code uses. Compiled into the bridge (001_part).
+// members its code uses. Compiled into the bridge (MeryDotNet).
 using System;
 
 internal struct HWND__ { internal int unused; }
