@@ -9,13 +9,13 @@ using System.Runtime.CompilerServices;
 using System.Security;
 using System.Threading;
 
-using b;
+using CrtImplementationDetails;
 using Mery;
 
 internal partial class Module1
 {
     [FixedAddressValueType]
-    internal static int ag;
+    internal static int Uninitialized;
 
     [FixedAddressValueType]
     internal static Progress.State aj;
@@ -27,7 +27,7 @@ internal partial class Module1
     internal static Progress.State ao;
 
     [FixedAddressValueType]
-    internal static int aq;
+    internal static int Initialized;
 
     [FixedAddressValueType]
     internal static Progress.State au;
@@ -47,10 +47,10 @@ internal partial class Module1
     internal static unsafe void** __onexitend_app_domain;
 
     [FixedAddressValueType]
-    internal static unsafe void* bm;
+    internal static unsafe void* GlobalObjectHandle;
 
     [FixedAddressValueType]
-    internal static int bn;
+    internal static int GlobalObjectRefCount;
 
     internal static unsafe void OnCommand(
         HWND__* hWnd
@@ -199,18 +199,18 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe std.i* bo(std.i* holder, char* _Ptr)
+    internal static unsafe std.wide_ptr* WidePtrInit(std.wide_ptr* holder, char* _Ptr)
     {
         *(char**)holder = _Ptr;
         return holder;
     }
 
-    internal static unsafe void bp(std.i* _Ptr)
+    internal static unsafe void WidePtrFree(std.wide_ptr* _Ptr)
     {
         dw(*(void**)_Ptr);
     }
 
-    internal static unsafe char* bq(std.i* holder)
+    internal static unsafe char* WidePtrGet(std.wide_ptr* holder)
     {
         return *(char**)holder;
     }
@@ -219,7 +219,7 @@ internal partial class Module1
     /// The old pointer goes to dw only when it differs, so storing the same pointer again does not
     /// pass it on while still held.
     /// </summary>
-    internal static unsafe void br(std.i* _Left, char* _Right)
+    internal static unsafe void WidePtrReset(std.wide_ptr* _Left, char* _Right)
     {
         void* pOld = *(void**)_Left;
         if (_Right != pOld)
@@ -229,19 +229,19 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe std.j* bs(std.j* holder, sbyte* _Ptr)
+    internal static unsafe std.narrow_ptr* NarrowPtrInit(std.narrow_ptr* holder, sbyte* _Ptr)
     {
         *(sbyte**)holder = _Ptr;
         return holder;
     }
 
-    internal static unsafe void bt(std.j* _Ptr)
+    internal static unsafe void NarrowPtrFree(std.narrow_ptr* _Ptr)
     {
         dw(*(void**)_Ptr);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool bu()
+    internal static bool NotInProcessAttachOrDetach()
     {
         // MaxValue marks a reason that was never set, which counts as true here.
         if (__native_dllmain_reason == uint.MaxValue)
@@ -256,28 +256,28 @@ internal partial class Module1
         return __native_dllmain_reason != 1u && __native_dllmain_reason != 0u;
     }
 
-    internal static void bv(System.Exception innerException, System.Exception nestedException)
+    internal static void ThrowNestedModuleLoadException(System.Exception innerException, System.Exception nestedException)
     {
         throw new ModuleLoadExceptionHandlerException("A nested exception occurred after the primary exception that caused the C++ module to fail to load.\n", innerException, nestedException);
     }
 
-    internal static void bw(string errorMessage)
+    internal static void ThrowModuleLoadException(string errorMessage)
     {
         throw new ModuleLoadException(errorMessage);
     }
 
-    internal static void bw(string errorMessage, Exception innerException)
+    internal static void ThrowModuleLoadException(string errorMessage, Exception innerException)
     {
         throw new ModuleLoadException(errorMessage, innerException);
     }
 
-    internal static void bx(EventHandler handler)
+    internal static void RegisterModuleUninitializer(EventHandler handler)
     {
         ModuleUninitializer._ModuleUninitializer.AddHandler(handler);
     }
 
     [SecuritySafeCritical]
-    internal static unsafe System.Guid bz(_GUID* guid)
+    internal static unsafe System.Guid ToGuid(_GUID* guid)
     {
         byte* bytes = (byte*)guid;
         // Reads the fields in native byte order: 4-byte, two 2-byte, then eight single bytes,
@@ -286,7 +286,7 @@ internal partial class Module1
     }
 
     [SecuritySafeCritical]
-    internal static unsafe int cc(void* cookie)
+    internal static unsafe int DoNothing(void* cookie)
     {
         System.GC.KeepAlive(int.MaxValue);
         return 0;
@@ -294,26 +294,26 @@ internal partial class Module1
 
     [SecuritySafeCritical]
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool cf()
+    internal static bool NeedsDefaultDomainInitialization()
     {
         // True when either startup path still needs running and has not been done.
-        return (cd() && !az) || (ce() && !bb && __native_startup_state == 0);
+        return (HasPerProcessInitializers() && !PerProcessInitialized) || (HasNativeInitializers() && !NativeInitialized && __native_startup_state == __enative_startup_state.uninitialized);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool cg()
+    internal static bool IsDefaultDomainInitialized()
     {
-        return ba;
+        return DefaultDomainInitialized;
     }
 
-    internal static void cj()
+    internal static void ResetInitialized()
     {
-        aq = 0;
+        Initialized = 0;
     }
 
-    internal static void ck()
+    internal static void ResetUninitialized()
     {
-        ag = 0;
+        Uninitialized = 0;
     }
 
     internal static void cl()
@@ -342,150 +342,150 @@ internal partial class Module1
     }
 
     [SecurityCritical]
-    internal static unsafe void cr(LanguageSupport* _ls)
+    internal static unsafe void InitializeDefaultDomain(LanguageSupport* _ls)
     {
-        dh((m*)_ls, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
-        ci();
+        SetStringRoot((StringRoot*)_ls, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+        RunDefaultDomainStartup();
     }
 
     [SecurityCritical, DebuggerStepThrough]
-    internal static unsafe void cv(LanguageSupport* _ls)
+    internal static unsafe void RegisterForUnload(LanguageSupport* _ls)
     {
-        dh((m*)_ls, "The C++ module failed to load during registration for the unload events.\n");
-        bx(new EventHandler(da));
+        SetStringRoot((StringRoot*)_ls, "The C++ module failed to load during registration for the unload events.\n");
+        RegisterModuleUninitializer(new EventHandler(DomainUnload));
     }
 
     [SecurityCritical]
-    internal static void cx()
+    internal static void UninitializeAppDomain()
     {
         // The delegate count must already be decremented by the caller before this runs.
         _app_exit_callback();
     }
 
     [SecurityCritical]
-    internal static unsafe int cy(void* cookie)
+    internal static unsafe int UninitializeDefaultDomain(void* cookie)
     {
         // Order matters: registered exit callbacks run before the runtime is shut down and the
         // state reset.
         _exit_callback();
-        az = false;
+        PerProcessInitialized = false;
         // _cexit runs only if this module started the runtime, and the state is reset so a later
         // load starts again.
-        if (bf)
+        if (StartedRuntime)
         {
             _cexit();
             __native_startup_state = __enative_startup_state.uninitialized;
-            bf = false;
+            StartedRuntime = false;
         }
-        bb = false;
+        NativeInitialized = false;
         return 0;
     }
 
     [SecurityCritical, ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success), PrePrepareMethod]
-    internal static void da(object source, System.EventArgs arguments)
+    internal static void DomainUnload(object source, System.EventArgs arguments)
     {
         // The exchange lets only the first unload event do the cleanup, even if several arrive.
-        if (0 != aq && 0 == Interlocked.Exchange(ref ag, 1))
+        if (0 != Initialized && 0 == Interlocked.Exchange(ref Uninitialized, 1))
         {
             // The count reaching zero marks the last domain, which also runs the process-wide
             // cleanup.
-            bool IsDefaultDomain = 0 == Interlocked.Decrement(ref bc);
-            cx();
+            bool IsDefaultDomain = 0 == Interlocked.Decrement(ref DomainCount);
+            UninitializeAppDomain();
             if (IsDefaultDomain)
             {
-                cz();
+                ShutDownDefaultDomain();
             }
         }
     }
 
     [DebuggerStepThrough, SecurityCritical, ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
-    internal static unsafe void db(LanguageSupport* _pLangSupport, System.Exception innerException)
+    internal static unsafe void RollBackInitialization(LanguageSupport* _pLangSupport, System.Exception innerException)
     {
         try
         {
-            bool IsDefaultDomain = 0 == Interlocked.Decrement(ref bc);
-            cx();
+            bool IsDefaultDomain = 0 == Interlocked.Decrement(ref DomainCount);
+            UninitializeAppDomain();
             if (IsDefaultDomain)
             {
-                cz();
+                ShutDownDefaultDomain();
             }
         }
         catch (System.Exception ex)
         {
             // A failure during rollback is reported together with the original failure rather than
             // replacing it.
-            bv(innerException, ex);
+            ThrowNestedModuleLoadException(innerException, ex);
         }
         catch
         {
-            bv(innerException, null);
+            ThrowNestedModuleLoadException(innerException, null);
         }
     }
 
     [SecurityCritical]
-    internal static unsafe LanguageSupport* dc(LanguageSupport* _pLangSupport)
+    internal static unsafe LanguageSupport* ConstructLanguageSupport(LanguageSupport* _pLangSupport)
     {
-        df((m*)_pLangSupport);
+        ConstructStringRoot((StringRoot*)_pLangSupport);
         return _pLangSupport;
     }
 
     [SecurityCritical]
-    internal static unsafe void dd(LanguageSupport* _pLangSupport)
+    internal static unsafe void DestructLanguageSupport(LanguageSupport* _pLangSupport)
     {
-        dg((m*)_pLangSupport);
+        DestructStringRoot((StringRoot*)_pLangSupport);
     }
 
     [DebuggerStepThrough, SecurityCritical, ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
-    internal static unsafe void de(LanguageSupport* _pLangSupport)
+    internal static unsafe void InitializeLanguageSupport(LanguageSupport* _pLangSupport)
     {
         // Records whether the count was raised, so the rollback decrements it only in that case.
         bool intPtr_am_added_to_cclrit = false;
         RuntimeHelpers.PrepareConstrainedRegions();
         try
         {
-            // The message is set before each phase so di reports which phase failed.
-            dh((m*)_pLangSupport, "The C++ module failed to load.\n");
+            // The message is set before each phase so GetStringRoot reports which phase failed.
+            SetStringRoot((StringRoot*)_pLangSupport, "The C++ module failed to load.\n");
             RuntimeHelpers.PrepareConstrainedRegions();
             try
             {
             }
             finally
             {
-                Interlocked.Increment(ref bc);
+                Interlocked.Increment(ref DomainCount);
                 intPtr_am_added_to_cclrit = true;
             }
-            cw(_pLangSupport);
+            InitializeAppDomain(_pLangSupport);
         }
         catch (System.Exception ex)
         {
             if (intPtr_am_added_to_cclrit)
             {
-                db(_pLangSupport, ex);
+                RollBackInitialization(_pLangSupport, ex);
             }
-            bw(di((m*)_pLangSupport), ex);
+            ThrowModuleLoadException(GetStringRoot((StringRoot*)_pLangSupport), ex);
         }
         catch
         {
             if (intPtr_am_added_to_cclrit)
             {
-                db(_pLangSupport, null);
+                RollBackInitialization(_pLangSupport, null);
             }
-            bw(di((m*)_pLangSupport), null);
+            ThrowModuleLoadException(GetStringRoot((StringRoot*)_pLangSupport), null);
         }
     }
 
     [DebuggerStepThrough, SecuritySafeCritical]
-    internal static unsafe m* df(m* _m)
+    internal static unsafe StringRoot* ConstructStringRoot(StringRoot* _m)
     {
         // The handle starts with a null target and is stored in the first pointer-sized field; it
-        // must be freed by dg once.
+        // must be freed by DestructStringRoot once.
         System.IntPtr _param0 = GCHandle.ToIntPtr(GCHandle.Alloc(null));
         *(void**)_m = _param0.ToPointer();
         return _m;
     }
 
     [SecurityCritical, DebuggerStepThrough]
-    internal static unsafe void dg(m* _m)
+    internal static unsafe void DestructStringRoot(StringRoot* _m)
     {
         // The field is cleared after freeing so the stale handle is not reused.
         GCHandle handle = GCHandle.FromIntPtr(new System.IntPtr(*(void**)_m));
@@ -494,81 +494,82 @@ internal partial class Module1
     }
 
     [SecurityCritical, DebuggerStepThrough]
-    internal static unsafe m* dh(m* _m, string str)
+    internal static unsafe StringRoot* SetStringRoot(StringRoot* _m, string str)
     {
-        // Changes only the target; the handle must have been created by df.
+        // Changes only the target; the handle must have been created by ConstructStringRoot.
         GCHandle handle = GCHandle.FromIntPtr(new System.IntPtr(*(void**)_m));
         handle.Target = str;
         return _m;
     }
 
     [SecuritySafeCritical]
-    internal static unsafe string di(m* _m)
+    internal static unsafe string GetStringRoot(StringRoot* _m)
     {
         return (string)GCHandle.FromIntPtr(new System.IntPtr(*(void**)_m)).Target;
     }
 
     [SecurityCritical, DebuggerStepThrough]
-    internal static unsafe System.ValueType dj()
+    internal static unsafe System.ValueType GetGlobalObjectHandle()
     {
         // A null stored pointer means no handle was ever set.
-        if (null != bm)
+        if (null != GlobalObjectHandle)
         {
-            return GCHandle.FromIntPtr(new System.IntPtr(bm));
+            return GCHandle.FromIntPtr(new System.IntPtr(GlobalObjectHandle));
         }
         return null;
     }
 
     [SecurityCritical, DebuggerStepThrough]
-    internal static unsafe void dk(object value)
+    internal static unsafe void InitGlobalObject(object value)
     {
-        bm = null;
-        dl(value);
+        GlobalObjectHandle = null;
+        StoreGlobalObject(value);
     }
 
     [SecuritySafeCritical, DebuggerStepThrough]
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool dp()
+    internal static bool HasGlobalObject()
     {
-        return null != dm();
+        return null != GetGlobalObject();
     }
 
     [SecurityCritical, DebuggerStepThrough]
-    internal static void dq()
+    internal static void AddGlobalObjectRef()
     {
         // On first use a fresh object is stored and the count restarts from zero.
-        if (!dp())
+        if (!HasGlobalObject())
         {
             object staticStorageForFTEnumerator = new object();
-            dk(staticStorageForFTEnumerator);
-            bn = 0;
+            InitGlobalObject(staticStorageForFTEnumerator);
+            GlobalObjectRefCount = 0;
         }
-        bn++;
+        GlobalObjectRefCount++;
     }
 
     [SecurityCritical, DebuggerStepThrough]
-    internal static void dr()
+    internal static void ReleaseGlobalObjectRef()
     {
-        // Calls to dr must balance dq; dn runs only when the count returns to zero.
-        bn--;
-        if (bn == 0)
+        // Calls to ReleaseGlobalObjectRef must balance AddGlobalObjectRef; FreeGlobalObject runs
+        // only when the count returns to zero.
+        GlobalObjectRefCount--;
+        if (GlobalObjectRefCount == 0)
         {
-            dn();
+            FreeGlobalObject();
         }
     }
 
     [SecurityCritical, DebuggerStepThrough]
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool ds()
+    internal static bool AllocGlobalObject()
     {
-        dq();
-        return dp();
+        AddGlobalObjectRef();
+        return HasGlobalObject();
     }
 
     [SecurityCritical, DebuggerStepThrough]
-    internal static void dt()
+    internal static void DeallocGlobalObject()
     {
-        dr();
+        ReleaseGlobalObjectRef();
     }
 
     [SecurityCritical, DebuggerStepThrough]
@@ -578,14 +579,14 @@ internal partial class Module1
         int result = 0;
         // Only the first caller in this context builds the list; otherwise 0 is returned and the
         // list is untouched.
-        if (ds() == isCurrentApp)
+        if (AllocGlobalObject() == isCurrentApp)
         {
             // 128 bytes holds the 32 entries recorded below at 4 bytes each (32 × 4 = 128); begin
             // and end both start at the encoded start.
             IntPtr unmanagedPointer = System.Runtime.InteropServices.Marshal.AllocHGlobal(128);
-            bk = (void**)EncodePointer(unmanagedPointer.ToPointer());
-            bl = bk;
-            bj = 32u;
+            __onexitbegin_m = (void**)EncodePointer(unmanagedPointer.ToPointer());
+            __onexitend_m = __onexitbegin_m;
+            __exit_list_size_m = 32u;
             result = 1;
         }
         return result;
@@ -597,7 +598,7 @@ internal partial class Module1
         bool isCurrentApp = true;
         int result;
         // Always returns 1, whether or not a new list was built here.
-        if (ds() == isCurrentApp)
+        if (AllocGlobalObject() == isCurrentApp)
         {
             IntPtr unmanagedPointer = System.Runtime.InteropServices.Marshal.AllocHGlobal(128);
             __onexitbegin_app_domain = (void**)EncodePointer(unmanagedPointer.ToPointer());
@@ -613,17 +614,17 @@ internal partial class Module1
     }
 
     [DebuggerStepThrough]
-    internal static ModuleHandle du()
+    internal static ModuleHandle GetThisModuleHandle()
     {
         return typeof(ThisModule).Module.ModuleHandle;
     }
 
     [SecurityCritical, DebuggerStepThrough]
-    internal static unsafe delegate*<void*> dv(delegate*<void*> methodToken)
+    internal static unsafe delegate*<void*> ResolveMethodToken(delegate*<void*> methodToken)
     {
         // The argument holds a metadata token, not an address; it is resolved against this module
         // to a callable pointer.
-        RuntimeMethodHandle methodHandle = du().ResolveMethodHandle((int)(void*)methodToken);
+        RuntimeMethodHandle methodHandle = GetThisModuleHandle().ResolveMethodHandle((int)(void*)methodToken);
         IntPtr unmanagedMethodPtr = methodHandle.GetFunctionPointer();
         return (delegate*<void*>)unmanagedMethodPtr.ToPointer();
     }

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 
-using b;
+using CrtImplementationDetails;
 using Mery;
 
 internal partial class Module1
@@ -21,14 +21,14 @@ internal partial class Module1
     static unsafe Module1()
     {
         LanguageSupport languageSupport;
-        dc(&languageSupport);
+        ConstructLanguageSupport(&languageSupport);
         try
         {
-            de(&languageSupport);
+            InitializeLanguageSupport(&languageSupport);
         }
         finally
         {
-            dd(&languageSupport);
+            DestructLanguageSupport(&languageSupport);
         }
     }
 

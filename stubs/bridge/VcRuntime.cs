@@ -4,17 +4,18 @@
 using System;
 using System.Runtime.InteropServices;
 
-namespace b
+namespace CrtImplementationDetails
 {
     internal static class Progress
     {
         internal enum State { NotStarted, Started, Succeeded }
     }
 
-    // The first field of both is the GCHandle pointer df..di use; dc..de cast one to the other.
-    internal unsafe struct m { internal void* handle; }
+    // The first field of both is the GCHandle pointer the StringRoot methods use; the
+    // LanguageSupport methods cast one to the other.
+    internal unsafe struct StringRoot { internal void* handle; }
 
-    internal unsafe struct LanguageSupport { internal m _m; }
+    internal unsafe struct LanguageSupport { internal StringRoot _m; }
 
     internal class ModuleLoadException : Exception
     {
@@ -54,64 +55,64 @@ internal partial class Module1
 {
     internal static uint __native_dllmain_reason = uint.MaxValue;
     internal static uint __native_vcclrit_reason = uint.MaxValue;
-    internal static bool az, ba, bb, bf;
-    internal static int bc;
-    internal static uint bj;
-    internal static unsafe void** bk;
-    internal static unsafe void** bl;
+    internal static bool PerProcessInitialized, DefaultDomainInitialized, NativeInitialized, StartedRuntime;
+    internal static int DomainCount;
+    internal static uint __exit_list_size_m;
+    internal static unsafe void** __onexitbegin_m;
+    internal static unsafe void** __onexitend_m;
     internal static __enative_startup_state __native_startup_state;
 
     // A module compiled from C# has no native per-process or per-module initialisers.
-    internal static bool cd() => false;
+    internal static bool HasPerProcessInitializers() => false;
 
-    internal static bool ce() => false;
+    internal static bool HasNativeInitializers() => false;
 
-    internal static void ci()
+    internal static void RunDefaultDomainStartup()
     {
-        az = cd();
-        if (ce() && __native_startup_state == __enative_startup_state.uninitialized)
+        PerProcessInitialized = HasPerProcessInitializers();
+        if (HasNativeInitializers() && __native_startup_state == __enative_startup_state.uninitialized)
         {
             __native_startup_state = __enative_startup_state.initializing;
             _initatexit_m();
             __native_startup_state = __enative_startup_state.initialized;
-            bb = true;
+            NativeInitialized = true;
         }
-        ba = true;
+        DefaultDomainInitialized = true;
     }
 
-    internal static unsafe void cw(b.LanguageSupport* _ls)
+    internal static unsafe void InitializeAppDomain(CrtImplementationDetails.LanguageSupport* _ls)
     {
-        if (cf())
+        if (NeedsDefaultDomainInitialization())
         {
-            cr(_ls);
+            InitializeDefaultDomain(_ls);
         }
-        dh((b.m*)_ls, "The C++ module failed to load during appdomain initialization.\n");
+        SetStringRoot((CrtImplementationDetails.StringRoot*)_ls, "The C++ module failed to load during appdomain initialization.\n");
         _initatexit_app_domain();
-        cv(_ls);
-        aq = 1;
+        RegisterForUnload(_ls);
+        Initialized = 1;
     }
 
-    internal static unsafe void cz()
+    internal static unsafe void ShutDownDefaultDomain()
     {
-        cy(null);
+        UninitializeDefaultDomain(null);
     }
 
-    internal static unsafe void dl(object value)
+    internal static unsafe void StoreGlobalObject(object value)
     {
-        bm = GCHandle.ToIntPtr(GCHandle.Alloc(value)).ToPointer();
+        GlobalObjectHandle = GCHandle.ToIntPtr(GCHandle.Alloc(value)).ToPointer();
     }
 
-    internal static unsafe object dm()
+    internal static unsafe object GetGlobalObject()
     {
-        return null == bm ? null : GCHandle.FromIntPtr(new IntPtr(bm)).Target;
+        return null == GlobalObjectHandle ? null : GCHandle.FromIntPtr(new IntPtr(GlobalObjectHandle)).Target;
     }
 
-    internal static unsafe void dn()
+    internal static unsafe void FreeGlobalObject()
     {
-        if (null != bm)
+        if (null != GlobalObjectHandle)
         {
-            GCHandle.FromIntPtr(new IntPtr(bm)).Free();
-            bm = null;
+            GCHandle.FromIntPtr(new IntPtr(GlobalObjectHandle)).Free();
+            GlobalObjectHandle = null;
         }
     }
 
@@ -122,7 +123,7 @@ internal partial class Module1
 
     internal static unsafe void _exit_callback()
     {
-        RunExitList(ref bk, ref bl);
+        RunExitList(ref __onexitbegin_m, ref __onexitend_m);
     }
 
     // Runs the list last-in first-out; each slot and both ends are stored encoded.
@@ -143,6 +144,6 @@ internal partial class Module1
         }
         Marshal.FreeHGlobal(new IntPtr(first));
         begin = end = null;
-        dt();
+        DeallocGlobalObject();
     }
 }

@@ -47,8 +47,8 @@ internal unsafe struct tagMSG
 
 namespace std
 {
-    // One pointer each: the holders bo..bt store and read.
-    internal unsafe struct i { internal char* _Myptr; }
+    // One pointer each: the WidePtr and NarrowPtr holders store and read.
+    internal unsafe struct wide_ptr { internal char* _Myptr; }
 
-    internal unsafe struct j { internal sbyte* _Myptr; }
+    internal unsafe struct narrow_ptr { internal sbyte* _Myptr; }
 }
