@@ -59,7 +59,6 @@ internal partial class Module1
         // Kept null until the add-in is fetched, so the handler can tell whether the add-in's own
         // error display is available.
         DllModule Module = null;
-        System.Exception Exception = null;
         try
         {
             Module = DllWrapper.module;
@@ -72,14 +71,13 @@ internal partial class Module1
         }
         catch (System.Exception Ex)
         {
-            Exception = Ex;
             if (null != Module)
             {
-                Module.ErrorMessage(hWnd, Exception);
+                Module.ErrorMessage(hWnd, Ex);
                 return;
             }
             // Reached only when no module was obtained, so the bridge shows the error itself.
-            ErrorMessage(hWnd, Exception);
+            ErrorMessage(hWnd, Ex);
         }
     }
 
@@ -89,8 +87,7 @@ internal partial class Module1
     )
     {
         DllModule Module = null;
-        bool flag = false;
-        System.Exception Exception = null;
+        bool enabled = false;
         try
         {
             bool Checked = false;
@@ -100,30 +97,28 @@ internal partial class Module1
             if (null != Module.QueryStatus)
             {
                 IntPtr handle = (IntPtr)hWnd;
-                flag = Module.QueryStatus(handle, ref Checked);
+                enabled = Module.QueryStatus(handle, ref Checked);
             }
             else if (null != Module.OnCommand)
             {
-                flag = true;
+                enabled = true;
             }
             // Not written when an exception is thrown, so the caller's value is left as it was.
-            int num = (Checked == false) ? 0 : 1;
-            *pbChecked = num;
+            *pbChecked = Checked ? 1 : 0;
         }
         catch (System.Exception Ex)
         {
-            Exception = Ex;
             if (null != Module)
             {
-                Module.ErrorMessage(hWnd, Exception);
+                Module.ErrorMessage(hWnd, Ex);
             }
             else
             {
-                ErrorMessage(hWnd, Exception);
+                ErrorMessage(hWnd, Ex);
             }
         }
-        // A throwing status handler leaves flag false, so the command reports disabled.
-        return (flag == false) ? 0 : 1;
+        // A throwing status handler leaves enabled false, so the command reports disabled.
+        return enabled ? 1 : 0;
     }
 
     internal static int GetMenuTextID()
@@ -149,12 +144,11 @@ internal partial class Module1
     )
     {
         DllModule Module = null;
-        System.Exception Exception = null;
         try
         {
             Module = DllWrapper.module;
             // Status bar messages are ignored until the module reports its frame is initialised.
-            if (false != Module.m_InitFrame)
+            if (Module.m_InitFrame)
             {
                 // Message 5 is handled as a click and message 6 as a context menu; any other
                 // message is dropped.
@@ -189,13 +183,12 @@ internal partial class Module1
         }
         catch (System.Exception Ex)
         {
-            Exception = Ex;
             if (null != Module)
             {
-                Module.ErrorMessage(hWnd, Exception);
+                Module.ErrorMessage(hWnd, Ex);
                 return;
             }
-            ErrorMessage(hWnd, Exception);
+            ErrorMessage(hWnd, Ex);
         }
     }
 
@@ -439,7 +432,7 @@ internal partial class Module1
     internal static unsafe void InitializeLanguageSupport(LanguageSupport* _pLangSupport)
     {
         // Records whether the count was raised, so the rollback decrements it only in that case.
-        bool intPtr_am_added_to_cclrit = false;
+        bool domainCounted = false;
         RuntimeHelpers.PrepareConstrainedRegions();
         try
         {
@@ -452,13 +445,13 @@ internal partial class Module1
             finally
             {
                 Interlocked.Increment(ref DomainCount);
-                intPtr_am_added_to_cclrit = true;
+                domainCounted = true;
             }
             InitializeAppDomain(_pLangSupport);
         }
         catch (System.Exception ex)
         {
-            if (intPtr_am_added_to_cclrit)
+            if (domainCounted)
             {
                 RollBackInitialization(_pLangSupport, ex);
             }
@@ -466,7 +459,7 @@ internal partial class Module1
         }
         catch
         {
-            if (intPtr_am_added_to_cclrit)
+            if (domainCounted)
             {
                 RollBackInitialization(_pLangSupport, null);
             }
@@ -479,8 +472,7 @@ internal partial class Module1
     {
         // The handle starts with a null target and is stored in the first pointer-sized field; it
         // must be freed by DestructStringRoot once.
-        System.IntPtr _param0 = GCHandle.ToIntPtr(GCHandle.Alloc(null));
-        *(void**)_m = _param0.ToPointer();
+        *(void**)_m = GCHandle.ToIntPtr(GCHandle.Alloc(null)).ToPointer();
         return _m;
     }
 
@@ -539,8 +531,7 @@ internal partial class Module1
         // On first use a fresh object is stored and the count restarts from zero.
         if (!HasGlobalObject())
         {
-            object staticStorageForFTEnumerator = new object();
-            InitGlobalObject(staticStorageForFTEnumerator);
+            InitGlobalObject(new object());
             GlobalObjectRefCount = 0;
         }
         GlobalObjectRefCount++;
@@ -575,11 +566,10 @@ internal partial class Module1
     [SecurityCritical, DebuggerStepThrough]
     internal static unsafe int _initatexit_m()
     {
-        bool isCurrentApp = true;
         int result = 0;
         // Only the first caller in this context builds the list; otherwise 0 is returned and the
         // list is untouched.
-        if (AllocGlobalObject() == isCurrentApp)
+        if (AllocGlobalObject())
         {
             // 128 bytes holds the 32 entries recorded below at 4 bytes each (32 × 4 = 128); begin
             // and end both start at the encoded start.
@@ -595,10 +585,9 @@ internal partial class Module1
     [SecurityCritical, DebuggerStepThrough]
     internal static unsafe int _initatexit_app_domain()
     {
-        bool isCurrentApp = true;
         int result;
         // Always returns 1, whether or not a new list was built here.
-        if (AllocGlobalObject() == isCurrentApp)
+        if (AllocGlobalObject())
         {
             IntPtr unmanagedPointer = System.Runtime.InteropServices.Marshal.AllocHGlobal(128);
             __onexitbegin_app_domain = (void**)EncodePointer(unmanagedPointer.ToPointer());

@@ -25,7 +25,7 @@ internal partial class Module1
     [DllImport("IMM32.dll", ExactSpelling = true, SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe int ImmReleaseContext(HWND__* p0, HIMC__* p1);
+    internal static extern unsafe int ImmReleaseContext(HWND__* hWnd, HIMC__* hIMC);
 
     /// <summary>
     /// Sizes and the return value are in bytes, not characters; a call with a null buffer and zero
@@ -34,7 +34,7 @@ internal partial class Module1
     [DllImport("IMM32.dll", ExactSpelling = true, SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe int ImmGetCompositionStringW(HIMC__* p0, uint p1, void* p2, uint p3);
+    internal static extern unsafe int ImmGetCompositionStringW(HIMC__* hIMC, uint dwIndex, void* lpBuf, uint dwBufLen);
 
     /// <summary>
     /// A non-null result must be released with ImmReleaseContext.
@@ -42,16 +42,16 @@ internal partial class Module1
     [DllImport("IMM32.dll", ExactSpelling = true, SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe HIMC__* ImmGetContext(HWND__* p0);
+    internal static extern unsafe HIMC__* ImmGetContext(HWND__* hWnd);
 
     /// <summary>
-    /// The count includes the terminating null, so at most p2 - 1 characters are copied and the
-    /// result is always terminated.
+    /// The count includes the terminating null, so at most iMaxLength - 1 characters are copied
+    /// and the result is always terminated.
     /// </summary>
     [DllImport("KERNEL32.dll", ExactSpelling = true, SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe char* lstrcpynW(char* p0, char* p1, int p2);
+    internal static extern unsafe char* lstrcpynW(char* lpString1, char* lpString2, int iMaxLength);
 
     /// <summary>
     /// Returns zero when no more files match; the search handle stays open until FindClose.
@@ -59,17 +59,17 @@ internal partial class Module1
     [DllImport("KERNEL32.dll", ExactSpelling = true, SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe int FindNextFileW(void* p0, _WIN32_FIND_DATAW* p1);
+    internal static extern unsafe int FindNextFileW(void* hFindFile, _WIN32_FIND_DATAW* lpFindFileData);
 
     [DllImport("KERNEL32.dll", ExactSpelling = true, SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe int FindClose(void* p0);
+    internal static extern unsafe int FindClose(void* hFindFile);
 
     [DllImport("MSVCR100.dll", ExactSpelling = true, CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe int _wcsicmp(char* p0, char* p1);
+    internal static extern unsafe int _wcsicmp(char* string1, char* string2);
 
     /// <summary>
     /// Returns INVALID_HANDLE_VALUE on failure, not null; any other handle must be closed with
@@ -78,7 +78,7 @@ internal partial class Module1
     [DllImport("KERNEL32.dll", ExactSpelling = true, SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe void* FindFirstFileW(char* p0, _WIN32_FIND_DATAW* p1);
+    internal static extern unsafe void* FindFirstFileW(char* lpFileName, _WIN32_FIND_DATAW* lpFindFileData);
 
     /// <summary>
     /// Edits the buffer in place by cutting it at the last path separator.
@@ -86,17 +86,17 @@ internal partial class Module1
     [DllImport("SHLWAPI.dll", ExactSpelling = true, SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe int PathRemoveFileSpecW(char* p0);
+    internal static extern unsafe int PathRemoveFileSpecW(char* pszPath);
 
     [DllImport("USER32.dll", ExactSpelling = true, SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe int MessageBoxW(HWND__* p0, char* p1, char* p2, uint p3);
+    internal static extern unsafe int MessageBoxW(HWND__* hWnd, char* lpText, char* lpCaption, uint uType);
 
     [DllImport("SHLWAPI.dll", ExactSpelling = true, SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe int PathFileExistsW(char* p0);
+    internal static extern unsafe int PathFileExistsW(char* pszPath);
 
     /// <summary>
     /// The size argument counts characters including the terminator; a nonzero result means nothing
@@ -105,7 +105,7 @@ internal partial class Module1
     [DllImport("MSVCR100.dll", ExactSpelling = true, CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe int wcscpy_s(char* p0, uint p1, char* p2);
+    internal static extern unsafe int wcscpy_s(char* dest, uint destSize, char* src);
 
     /// <summary>
     /// The size is the whole buffer in characters, not the room left after the existing text.
@@ -113,7 +113,7 @@ internal partial class Module1
     [DllImport("MSVCR100.dll", ExactSpelling = true, CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe int wcscat_s(char* p0, uint p1, char* p2);
+    internal static extern unsafe int wcscat_s(char* dest, uint destSize, char* src);
 
     /// <summary>
     /// Each buffer size is in characters; a null buffer with size zero skips that part of the path.
@@ -121,7 +121,7 @@ internal partial class Module1
     [DllImport("MSVCR100.dll", ExactSpelling = true, CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe int _wsplitpath_s(char* p0, char* p1, uint p2, char* p3, uint p4, char* p5, uint p6, char* p7, uint p8);
+    internal static extern unsafe int _wsplitpath_s(char* path, char* drive, uint driveSize, char* dir, uint dirSize, char* fname, uint nameSize, char* ext, uint extSize);
 
     /// <summary>
     /// A null module gives the executable path; a buffer too small truncates the name and the
@@ -130,12 +130,12 @@ internal partial class Module1
     [DllImport("KERNEL32.dll", ExactSpelling = true, SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe uint GetModuleFileNameW(HINSTANCE__* p0, char* p1, uint p2);
+    internal static extern unsafe uint GetModuleFileNameW(HINSTANCE__* hModule, char* lpFilename, uint nSize);
 
     [DllImport("MSVCR100.dll", ExactSpelling = true, SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe void dw(void* p0);
+    internal static extern unsafe void dw(void* block);
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
@@ -147,7 +147,7 @@ internal partial class Module1
     [DllImport("MSVCR100.dll", ExactSpelling = true, CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern void _amsg_exit(int p0);
+    internal static extern void _amsg_exit(int rterrnum);
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
@@ -156,7 +156,7 @@ internal partial class Module1
     [DllImport("KERNEL32.dll", ExactSpelling = true, SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern void Sleep(uint p0);
+    internal static extern void Sleep(uint dwMilliseconds);
 
     /// <summary>
     /// Runs exit handlers and flushes the runtime without ending the process.
@@ -169,5 +169,5 @@ internal partial class Module1
     [DllImport("MSVCR100.dll", ExactSpelling = true, CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe int __FrameUnwindFilter(_EXCEPTION_POINTERS* p0);
+    internal static extern unsafe int __FrameUnwindFilter(_EXCEPTION_POINTERS* exceptionPointers);
 }
