@@ -90,8 +90,8 @@ namespace Mery.DotNetDll
 
         public bool OnSysKeyDown(IntPtr hWnd, int keycode, int repeat, bool alt, bool previous)
         {
-            // 0x12 is the Windows Alt virtual key, checked together with a held left button.
-            if (keycode == 0x12 && (Control.MouseButtons & MouseButtons.Left) != 0)
+            // Alt, checked together with a held left button.
+            if (keycode == (int)Keys.Menu && (Control.MouseButtons & MouseButtons.Left) != 0)
             {
                 // Alt を押しながらマウスで左クリックしたら強制的にブロック選択に切り替える
                 Editor editor = new Editor(hWnd);
